@@ -1,0 +1,7 @@
+using Midas;
+
+#pragma warning disable 1591
+
+namespace KNmRcctuBD
+{
+}

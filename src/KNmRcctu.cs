@@ -1,0 +1,609 @@
+using System;
+using KactusDiscovery;
+using System.ServiceModel;
+using Midas;
+using KNmRcctuBD.ServiceReference;
+using System.Runtime.InteropServices;
+namespace KNmRcctuBD
+{
+    [Guid("FBC57F96-0221-41B9-A818-BFCE29D5D8DD")]
+    [ComVisible(true)]
+    public interface IAppServerComBridge
+    {    
+        void Set_Appserver(string valueA, string valueB);
+        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
+        int Generic(object pDataIN, out object pDataOUT);
+        DateTime BuscarFechaServidor();
+        void ActualizarSalidas(string pStCodProg); 
+        void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT);
+        int GenerarRMT(object pDataIN);
+        void AsignaEmpresa(object pDataIN);
+        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
+    }
+    [Guid("7FBD35D8-B58A-4349-920A-1CF1FCDDE057")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ProgId("KNmRcctuBD.KNmRcctu")]
+    [ComVisible(true)]
+    public class KNmRcctu: IAppServerComBridge, IAppServer, IDisposable
+    {
+        /// <summary>
+        /// Text returned to the COM caller when a call fails for connection or timeout reasons and
+        /// is not retried.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+         
+        private IKNmRcctuWCF com;
+        object g_data_in;
+        object g_data_out;
+        string g_Txterror;
+        string g_valueA;
+        string g_valueB;
+        public KNmRcctu()
+        {
+        }
+
+        /// <summary>
+        /// Replays Set_Appserver and ProgramLogin with the values saved by the last calls. It
+        /// assumes both ran at least once; otherwise the address values and login input are null. A
+        /// login result of 1 is treated as failure and surfaces the server's error text.
+        /// </summary>
+        void InicializaServer()
+        {
+            Set_Appserver(g_valueA, g_valueB);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            {
+                throw new COMException(g_Txterror);
+            }
+        }
+
+        /// <summary>
+        /// Forwards to the server; a null result becomes DBNull.Value so the COM caller receives an
+        /// empty variant instead of null. Connection loss and timeouts both trigger one reconnect
+        /// and retry.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object ret;
+            try
+            {
+              ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
+              // The ternary keeps null out of the COM return; the same mapping is repeated in each
+              // retry branch.
+              return ret != null ? ret : DBNull.Value;
+               
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            
+             catch (CommunicationException ex)
+              {
+                 // Reconnect builds a new channel from the stored address values and replays the
+                 // last login input; if that login returns 1 its error text is thrown as a
+                 // COMException, and the retry below is reached only once login succeeds. The
+                 // retry runs once: a second failure is not caught by the sibling handlers and
+                 // leaves as the raw exception.
+                 InicializaServer();
+                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
+                return ret != null ? ret : DBNull.Value;
+
+            } catch (TimeoutException ex2)
+            {
+                InicializaServer();
+                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
+                return ret != null ? ret : DBNull.Value;
+            } catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            if (CommandText == null)
+                CommandText = "";
+            // DBNull would fail the object[] check below and be sent as a one-element array
+            // holding DBNull; replacing it with an empty string gives a one-element array holding
+            // "" instead.
+            if (Params is DBNull)
+                Params = "";
+            object[] _pData;
+            // A scalar Params is wrapped in a one-element array because the service contract takes
+            // object[] by reference. The DBNull test is redundant after the replacement above.
+            if (Params is object[] && !(Params is DBNull))
+                _pData = (object[])Params;
+            else
+            {
+                _pData = new object[1];
+                _pData[0] = Params;
+            }
+            object ret;
+            
+            try
+            {
+                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _pData, ref OwnerData);
+                // Params is cleared after the call, so any values the server writes back into
+                // _pData are not returned to the caller.
+                Params = "";
+                return ret;
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _pData, ref OwnerData);
+                Params = "";
+                return ret;
+
+            }
+            catch (TimeoutException ex2)
+            {
+                InicializaServer();
+                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _pData, ref OwnerData);
+                Params = "";
+                return ret;
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+        }
+
+        
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] _pData;           
+            // Any non-DBNull Data must already be an object[]; a scalar makes the cast throw
+            // InvalidCastException before the try block, so it is not converted into a
+            // COMException.
+            if (!(Data is DBNull))
+                _pData = (object[])Data;
+            else
+            {
+                _pData = new object[1];
+                _pData[0] = "";
+            }
+            try
+            {
+                return com.AS_DataRequest(ProviderName, _pData);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                return com.AS_DataRequest(ProviderName, _pData);
+            }
+            catch (TimeoutException ex2)
+            {
+                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried; the
+                // caller gets the exception type name joined to the inactivity message, with no
+                // separator.
+                throw new COMException(ex2.GetType().FullName + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+        }
+
+       
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                return com.AS_GetProviderNames();
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                InicializaServer();
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {          
+            try
+            {
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                // AS_Execute never reconnects; every failure goes straight back to the caller.
+                throw new COMException(ex.Message);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+
+        }
+
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA=valueA;
+            g_valueB=valueB;
+               
+            // Each call replaces the channel without closing the previous one. The two values are
+            // stored first so a reconnect can rebuild the same channel.
+            com = new ServiceWrapper<IKNmRcctuWCF>(valueA, valueB).Channel;
+        }
+
+        
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The input is stored before the call so a later reconnect can log in again with
+                // it, even if this call fails.
+                g_data_in = p_data_in;
+                // A non-array input throws InvalidCastException, which the general handler turns
+                // into a COMException carrying only the message.
+                object[] _Param = (object[])p_data_in;
+                object[] _datout;                
+                int value = com.ProgramLogin(_Param, out _datout, out p_txtError);
+                p_data_out = _datout;
+                return value;
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                // Connection and timeout failures here are reported through the return value 0 and
+                // the error text instead of a COMException, so a caller cannot tell them apart
+                // from a server result of 0 by the number alone. InicializaServer checks only for
+                // 1, so a reconnect whose login fails this way passes through and the retry
+                // proceeds.
+                p_data_out = 0;
+                p_txtError = ex.Message;
+                return 0;
+            }
+            catch (TimeoutException ex2)
+            {
+                p_data_out = 0;
+                p_txtError = ex2.Message;
+                return 0;
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.Message);
+            }
+        }
+
+        
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] _Param;
+            // DBNull is sent as a one-element array holding an empty string, since the contract
+            // requires an array.
+            if (pDataIN is DBNull)
+            {
+                _Param = new object[1];
+                _Param[0] = "";
+            }
+            else
+            {
+                _Param = (object[])pDataIN;
+            }
+            try
+            {
+                object[] _datout;
+                int r = com.Generic(_Param, out _datout);
+                pDataOUT = _datout;
+                return r;
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+
+                // Generic does not reconnect on connection loss; the caller gets the inactivity
+                // message.
+                throw new COMException(ex.GetType().FullName + Message);
+
+
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + Message);
+            }
+            catch (System.Exception ex1)
+            {
+
+                throw new COMException(ex1.GetType().FullName + ex1.Message);
+            }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                DateTime r = com.BuscarFechaServidor();
+
+                return r;
+            }
+
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                // From here on the type name and message are separated by two spaces, unlike the
+                // handlers above.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + "  " + ex1.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + "  " + ex1.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] _piDataSet;
+                object[] _pArrPrograma = (object[])pArrPrograma;
+                com.BuscarPathProgramaArreglo(_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _piDataSet);
+
+                pDataOUT = _piDataSet;
+            }
+
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + "  " + ex1.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+
+                object[] _pArrObject = (object[])pDataIN;
+                int liRetVal = com.GenerarRMT(_pArrObject);
+                return liRetVal;
+            }
+
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + "  " + ex1.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+
+                object[] _pArrObject = (object[])pDataIN;
+                com.AsignaEmpresa(_pArrObject);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex2)
+            {
+                throw new COMException(ex2.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + "  " + ex1.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            object[] _piDataSet;
+            object[] _pData;
+            int r;
+            
+            try
+            {
+                // The cast sits inside the try, so a non-array input is reported through the
+                // general COMException handler.
+                _pData = (object[])pDataIN;
+                r=com.EjecutarSQL(_pData, out _piDataSet, out pStError);
+                pDataOUT = _piDataSet;
+                return r;
+            }
+
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException )
+            {
+                // Reconnects and repeats the query once. Statements that already ran on the server
+                // before the connection dropped run a second time.
+                InicializaServer();
+
+                object[] _pData1;
+                _pData1 = (object[])pDataIN;
+                int r1;
+                r1=com.EjecutarSQL(_pData1, out _piDataSet, out pStError);
+                pDataOUT = _piDataSet;
+                return r1;
+            }
+            catch (TimeoutException )
+            {
+                InicializaServer();
+                object[] _pData1;
+                _pData1 = (object[])pDataIN;
+                int r1;
+                r1 = com.EjecutarSQL(_pData1, out _piDataSet, out pStError);
+                pDataOUT = _piDataSet;
+                return r1;
+            }
+            catch (System.Exception ex1)
+            {
+                throw new COMException(ex1.GetType().FullName + "  " + ex1.Message);
+            }
+        }
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+        
+        
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                // A faulted WCF channel throws on Close, so it must be aborted; a channel in any
+                // other state is closed normally.
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+                else
+                {
+                    ((IClientChannel)com).Close();
+                }
+            }
+        }
+         #endregion
+    }
+}
