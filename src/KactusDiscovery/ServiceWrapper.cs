@@ -25,9 +25,9 @@ namespace KactusDiscovery
     }
 
     /// <summary>
-    /// Gives each operation's serializer the types of its [ServiceKnownType] attributes, which
-    /// Mono does not apply to synchronous operations by itself (an object[] in an object slot
-    /// would fail). Used by the client channel and by the server host alike.
+    /// Gives each operation's serializer that operation's known types (its [ServiceKnownType]
+    /// attributes), which Mono does not pass on for synchronous operations by itself (an object[]
+    /// in an object slot would fail). Used by the client channel and by the server host alike.
     /// </summary>
     public class KnownTypesBehavior : DataContractSerializerOperationBehavior
     {
@@ -35,8 +35,7 @@ namespace KactusDiscovery
 
         KnownTypesBehavior(OperationDescription operation) : base(operation)
         {
-            knownTypes = operation.SyncMethod.GetCustomAttributes(typeof(ServiceKnownTypeAttribute), true)
-                .Cast<ServiceKnownTypeAttribute>().Select(a => a.Type).ToArray();
+            knownTypes = operation.KnownTypes.ToArray();
         }
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
