@@ -45,7 +45,7 @@ namespace KNmRcctuBD
         /// <summary>
         /// Replays Set_Appserver and ProgramLogin with the values saved by the last calls. It
         /// assumes both ran at least once; otherwise the address values and login input are null. A
-        /// login result of 1 is treated as failure and surfaces the server's error text.
+        /// login result of 1 is treated as failure and surfaces the login's error text.
         /// </summary>
         void InicializaServer()
         {
@@ -58,8 +58,8 @@ namespace KNmRcctuBD
 
         /// <summary>
         /// Forwards to the server; a null result becomes DBNull.Value so the COM caller receives an
-        /// empty variant instead of null. Connection loss and timeouts both trigger one reconnect
-        /// and retry.
+        /// empty variant instead of null. Connection loss and timeouts both trigger a reconnect, but
+        /// the delta is not sent again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -67,8 +67,7 @@ namespace KNmRcctuBD
             try
             {
               ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-              // The ternary keeps null out of the COM return; the same mapping is repeated in each
-              // retry branch.
+              // The ternary keeps null out of the COM return.
               return ret != null ? ret : DBNull.Value;
                
             }
@@ -81,18 +80,15 @@ namespace KNmRcctuBD
               {
                  // Reconnect builds a new channel from the stored address values and replays the
                  // last login input; if that login returns 1 its error text is thrown as a
-                 // COMException, and the retry below is reached only once login succeeds. The
-                 // retry runs once: a second failure is not caught by the sibling handlers and
-                 // leaves as the raw exception.
+                 // COMException. The delta is not sent again, since the server may already have
+                 // applied it before the connection dropped: the caller gets the inactivity message.
                  InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                return ret != null ? ret : DBNull.Value;
+                throw new COMException(ex.GetType().FullName + Message);
 
             } catch (TimeoutException ex2)
             {
                 InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                return ret != null ? ret : DBNull.Value;
+                throw new COMException(ex2.GetType().FullName + Message);
             } catch (System.Exception ex1)
             {
                 throw new COMException(ex1.GetType().FullName + ex1.Message);
@@ -183,7 +179,7 @@ namespace KNmRcctuBD
             }
             catch (TimeoutException ex2)
             {
-                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried; the
+                // Unlike AS_GetRecords, a timeout here is not retried; the
                 // caller gets the exception type name joined to the inactivity message, with no
                 // separator.
                 throw new COMException(ex2.GetType().FullName + Message);
@@ -302,8 +298,10 @@ namespace KNmRcctuBD
             g_valueA=valueA;
             g_valueB=valueB;
                
-            // Each call replaces the channel without closing the previous one. The two values are
-            // stored first so a reconnect can rebuild the same channel.
+            // Each call aborts the previous channel and replaces it. The two values are stored
+            // first so a reconnect can rebuild the same channel.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmRcctuWCF>(valueA, valueB).Channel;
         }
 
@@ -329,20 +327,18 @@ namespace KNmRcctuBD
             }
             catch (CommunicationException ex)
             {
-                // Connection and timeout failures here are reported through the return value 0 and
-                // the error text instead of a COMException, so a caller cannot tell them apart
-                // from a server result of 0 by the number alone. InicializaServer checks only for
-                // 1, so a reconnect whose login fails this way passes through and the retry
-                // proceeds.
+                // Connection and timeout failures here are reported through the return value 1 and
+                // the error text instead of a COMException, as a refused login is, so a reconnect
+                // whose login fails this way stops in InicializaServer.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex2)
             {
                 p_data_out = 0;
                 p_txtError = ex2.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception ex1)
             {
@@ -552,28 +548,17 @@ namespace KNmRcctuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException )
+            catch (CommunicationException ex)
             {
-                // Reconnects and repeats the query once. Statements that already ran on the server
-                // before the connection dropped run a second time.
+                // Reconnects but does not repeat the statement, which may already have run on the
+                // server before the connection dropped: the caller gets the inactivity message.
                 InicializaServer();
-
-                object[] _pData1;
-                _pData1 = (object[])pDataIN;
-                int r1;
-                r1=com.EjecutarSQL(_pData1, out _piDataSet, out pStError);
-                pDataOUT = _piDataSet;
-                return r1;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException )
+            catch (TimeoutException ex2)
             {
                 InicializaServer();
-                object[] _pData1;
-                _pData1 = (object[])pDataIN;
-                int r1;
-                r1 = com.EjecutarSQL(_pData1, out _piDataSet, out pStError);
-                pDataOUT = _piDataSet;
-                return r1;
+                throw new COMException(ex2.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex1)
             {

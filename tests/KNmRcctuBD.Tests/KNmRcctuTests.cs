@@ -2,8 +2,11 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KNmRcctuBD;
 using KNmRcctuServer;
 using Xunit;
@@ -173,11 +176,10 @@ namespace KNmRcctuBD.Tests
         }
 
         [Fact]
-        public void LostConnection_RetriedAfterLoginByGetRecordsAndEjecutarSQL_NotByGeneric()
+        public void LostConnection_RetriedAfterLoginByGetRecords_NotByGeneric()
         {
             Save("Empleados", new object[] { new object[] { 1 } });
             object dataOut;
-            string error;
 
             Restart();
             int logins = KNmRcctuWCF.Calls.Count(call => call.Item1 == "ProgramLogin");
@@ -185,10 +187,6 @@ namespace KNmRcctuBD.Tests
             Assert.Equal(new object[] { new object[] { 1 } }, GetRecords("Empleados", ref parameters));
             Assert.Equal(logins + 1, KNmRcctuWCF.Calls.Count(call => call.Item1 == "ProgramLogin"));
             Assert.Equal(new object[] { "ana" }, LastCall("ProgramLogin")[0]);
-
-            Restart();
-            Assert.Equal(0, server.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-            Assert.Equal(new object[] { "select 1" }, dataOut);
 
             Restart();
             var e = Assert.Throws<COMException>(() => server.Generic(new object[] { 1 }, out dataOut));
@@ -199,6 +197,38 @@ namespace KNmRcctuBD.Tests
         {
             host.Close();
             host = Program.Open(port);
+        }
+
+        [Fact]
+        public void TimeoutAfterServerRan_ApplyUpdatesAndEjecutarSQL_NotSentAgain()
+        {
+            var e = Assert.Throws<COMException>(() => WhileServerWaits(() => Save("Facturas", new object[] { new object[] { 1 } })));
+            Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
+            object parameters = DBNull.Value;
+            Assert.Equal(new object[] { new object[] { 1 } }, GetRecords("Facturas", ref parameters));
+
+            object dataOut;
+            string error;
+            int runs = KNmRcctuWCF.Calls.Count(call => call.Item1 == "EjecutarSQL");
+            Assert.Throws<COMException>(() => WhileServerWaits(() => server.EjecutarSQL(new object[] { "insert 1" }, out dataOut, out error)));
+            Assert.Equal(runs + 1, KNmRcctuWCF.Calls.Count(call => call.Item1 == "EjecutarSQL"));
+        }
+
+        /// <summary>
+        /// Runs the call with a short timeout while the stand-in is held (its call log is locked), so
+        /// the call times out and the server goes on with it afterwards.
+        /// </summary>
+        void WhileServerWaits(Action call)
+        {
+            var channel = (IContextChannel)typeof(KNmRcctu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(500);
+            Task task;
+            lock (KNmRcctuWCF.Calls)
+            {
+                task = Task.Run(call);
+                Thread.Sleep(1500);
+            }
+            task.GetAwaiter().GetResult();
         }
 
         [Fact]
