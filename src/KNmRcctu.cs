@@ -10,7 +10,7 @@ namespace KNmRcctuBD
     [ComVisible(true)]
     public interface IAppServerComBridge
     {    
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string serviceName);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,8 +36,8 @@ namespace KNmRcctuBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_address;
+        string g_serviceName;
         public KNmRcctu()
         {
         }
@@ -49,7 +49,7 @@ namespace KNmRcctuBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -293,16 +293,16 @@ namespace KNmRcctuBD
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string address, string serviceName)
         {
-            g_valueA=valueA;
-            g_valueB=valueB;
+            g_address=address;
+            g_serviceName=serviceName;
                
             // Each call aborts the previous channel and replaces it. The two values are stored
             // first so a reconnect can rebuild the same channel.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmRcctuWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmRcctuWCF>(address, serviceName).Channel;
         }
 
         
