@@ -396,9 +396,7 @@ namespace KNmRcctuBD
         {
             try
             {
-                DateTime r = com.BuscarFechaServidor();
-
-                return r;
+                return com.BuscarFechaServidor();
             }
 
             catch (FaultException e)
@@ -480,8 +478,7 @@ namespace KNmRcctuBD
             {
 
                 object[] _pArrObject = (object[])pDataIN;
-                int liRetVal = com.GenerarRMT(_pArrObject);
-                return liRetVal;
+                return com.GenerarRMT(_pArrObject);
             }
 
             catch (FaultException e)
