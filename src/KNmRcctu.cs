@@ -128,7 +128,7 @@ namespace KNmRcctuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _pData, ref OwnerData);
@@ -136,7 +136,7 @@ namespace KNmRcctuBD
                 return ret;
 
             }
-            catch (TimeoutException ex2)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _pData, ref OwnerData);
@@ -172,7 +172,7 @@ namespace KNmRcctuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, _pData);
@@ -202,7 +202,7 @@ namespace KNmRcctuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -227,7 +227,7 @@ namespace KNmRcctuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -252,7 +252,7 @@ namespace KNmRcctuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
