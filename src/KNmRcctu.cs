@@ -106,8 +106,8 @@ namespace KNmRcctuBD
                 Params = "";
             object[] _pData;
             // A scalar Params is wrapped in a one-element array because the service contract takes
-            // object[] by reference. The DBNull test is redundant after the replacement above.
-            if (Params is object[] && !(Params is DBNull))
+            // object[] by reference.
+            if (Params is object[])
                 _pData = (object[])Params;
             else
             {
